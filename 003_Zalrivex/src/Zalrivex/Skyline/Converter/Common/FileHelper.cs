@@ -1,0 +1,23 @@
+using System;
+using System.IO;
+using Zalrivex.Skyline.Common;
+
+namespace Zalrivex.Skyline.Converter.Common
+{
+    public class FileHelper
+    {
+        public static int GetFileSize(Job job, PdfConverter node)
+        {
+            try
+            {
+                // Expects the PDF named by the job Guid directly under node.Path.
+                FileInfo file = new FileInfo(node.Path + "\\" + job.Guid + ".pdf");
+                return Convert.ToInt32(file.Length); // return file size in bytes
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+    }
+}

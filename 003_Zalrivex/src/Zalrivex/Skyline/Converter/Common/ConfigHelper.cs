@@ -68,7 +68,7 @@ namespace Zalrivex.Skyline.Converter.Common
                 return null;
             }
 
-            XDocument xdocument = XDocument.Load(settingsFile);
+            XDocument xdocument = XDocument.Parse(File.ReadAllText(settingsFile));
             if (xdocument.Root != null)
             {
                 // Matches the first element with this name at any depth, not only under the root.
@@ -85,7 +85,7 @@ namespace Zalrivex.Skyline.Converter.Common
                 return null;
             }
 
-            XDocument xdocument = XDocument.Load(settingsFile);
+            XDocument xdocument = XDocument.Parse(File.ReadAllText(settingsFile));
             if (xdocument.Root != null)
             {
                 var varName = xdocument.Descendants(key).Select(t => t).FirstOrDefault();
@@ -103,7 +103,7 @@ namespace Zalrivex.Skyline.Converter.Common
                 return null;
             }
 
-            XDocument xdocument = XDocument.Load(settingsFile);
+            XDocument xdocument = XDocument.Parse(File.ReadAllText(settingsFile));
             if (xdocument.Root != null)
             {
                 var varName = xdocument.Descendants(key).Select(t => t.Value).FirstOrDefault();
@@ -124,7 +124,7 @@ namespace Zalrivex.Skyline.Converter.Common
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(settingsFile);
+            doc.LoadXml(File.ReadAllText(settingsFile));
             // The key is placed into an XPath expression as is, so it must be a valid element
             // name.
             XmlNode node = doc.SelectSingleNode("//" + key);

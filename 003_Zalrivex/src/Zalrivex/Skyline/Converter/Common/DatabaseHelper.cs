@@ -420,6 +420,42 @@ namespace Zalrivex.Skyline.Converter.Common
             }
         }
 
+        public static IQueryable<object> GetErrors(EntitiesModel dbContext, DateTime fromDate)
+        {
+            return GetErrors(dbContext, fromDate, null);
+        }
+
+        /// <summary>
+        /// Errors dated on or after fromDate, newest first, of one converter (all when
+        /// converterName is null). An error with no web site row is listed with an empty URL.
+        /// </summary>
+        public static IQueryable<object> GetErrors(EntitiesModel dbContext, DateTime fromDate, string converterName)
+        {
+            try
+            {
+                return from e in dbContext.Errors
+                    join p in dbContext.PdfConverters on e.PdfConverterId equals p.PdfConverterId into converters
+                    from p in converters.DefaultIfEmpty()
+                    join s in dbContext.SkylineInstances on e.SkylineInstanceId equals s.SkylineInstanceId into instances
+                    from s in instances.DefaultIfEmpty()
+                    where e.Date >= fromDate && (converterName == null || p.Name == converterName)
+                    orderby e.Date descending
+                    select new
+                    {
+                        Error_Date = e.Date,
+                        Error_Detail = e.Error1,
+                        PDF_Converter = p.Name,
+                        URL = s.SkylineUrl ?? string.Empty,
+                        Error_Function = e.Function
+                    };
+            }
+            catch (Exception ex)
+            {
+                ErrorLog("Unexpected error: " + ex.Message, "GetErrors");
+                return null;
+            }
+        }
+
         /// <summary>
         /// Deletes errors dated at or before fromDate. The cutoff is inclusive.
         /// </summary>

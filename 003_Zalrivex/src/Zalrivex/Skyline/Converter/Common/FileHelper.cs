@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Zalrivex.Skyline.Common;
 
 namespace Zalrivex.Skyline.Converter.Common
 {
@@ -11,7 +10,7 @@ namespace Zalrivex.Skyline.Converter.Common
             try
             {
                 // Expects the PDF named by the job Guid directly under node.Path.
-                FileInfo file = new FileInfo(node.Path + "\\" + job.Guid + ".pdf");
+                FileInfo file = new FileInfo(Path.Combine(node.Path, job.Guid + ".pdf"));
                 return Convert.ToInt32(file.Length); // return file size in bytes
             }
             catch (Exception)

@@ -20,7 +20,7 @@ namespace Zalrivex.Skyline.Converter.Common
             try
             {
                 var fileArray =
-                Directory.GetFiles(skylineInstance.DocumentsFolder + @"\" + job.Guid, job.Guid + ".pdf");
+                Directory.GetFiles(Path.Combine(skylineInstance.DocumentsFolder, job.Guid.ToString()), job.Guid + ".pdf");
                 if (fileArray.Length == 1)
                 {
                     var file = new FileInfo(fileArray[0]);
@@ -73,12 +73,12 @@ namespace Zalrivex.Skyline.Converter.Common
                     img.Dispose();
 
                     // save the resized file
-                    string filename = fi.Substring(fi.LastIndexOf("\\") + 1);
+                    string filename = Path.GetFileName(fi);
                     // The output name comes from the page number parsed from the source name. It
                     // can overwrite a source file when that name and extension match.
                     string filenumber = GenerateFileNumber(1000, GetFileNumber(filename));
 
-                    string fileLocation = node.Path + "\\" + filenumber + "." + exten;
+                    string fileLocation = Path.Combine(node.Path, filenumber + "." + exten);
                     t.Save(fileLocation, format);
                     t.Dispose();
                 }
@@ -126,10 +126,10 @@ namespace Zalrivex.Skyline.Converter.Common
                     img.Dispose();
 
                     // save the resized file
-                    string filename = fi.Substring(fi.LastIndexOf("\\") + 1);
+                    string filename = Path.GetFileName(fi);
                     string filenumber = GenerateFileNumber(1000, GetFileNumber(filename));
 
-                    string fileLocation = node.Path + "\\" + filenumber + "." + extn;
+                    string fileLocation = Path.Combine(node.Path, filenumber + "." + extn);
                     t.Save(fileLocation, format);
                     t.Dispose();
                 }

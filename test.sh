@@ -10,6 +10,7 @@ if ! dpkg -s $packages >/dev/null 2>&1; then
 fi
 003_Zalrivex/sql/setup.sh
 dotnet build Skyline.sln -nologo -v q
+stubs/TdsFront/start.sh
 rm -rf tests/Skyline.Tests/TestResults
 set +e
 xvfb-run -a dotnet test tests/Skyline.Tests --no-build --logger "trx;LogFileName=results.trx"

@@ -6,7 +6,7 @@ here=$(cd "$(dirname "$0")" && pwd)
 user=${SKYLINE_DB_USER:-skyline}
 password=${SKYLINE_DB_PASSWORD:-skyline}
 if ! mariadb-admin ping >/dev/null 2>&1; then
-  service mariadb start >/dev/null
+  service mariadb start >/dev/null 2>&1
 fi
 mariadb -e "CREATE DATABASE IF NOT EXISTS SkylineConverter;
   CREATE USER IF NOT EXISTS '$user'@'127.0.0.1' IDENTIFIED BY '$password';

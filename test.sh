@@ -3,11 +3,7 @@
 # Prints the closing line "N passed, N failed".
 set -e
 cd "$(dirname "$0")"
-packages="mono-complete mariadb-server xvfb xauth mupdf-tools"
-if ! dpkg -s $packages >/dev/null 2>&1; then
-  apt-get update -qq
-  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $packages >/dev/null
-fi
+./install.sh
 003_Zalrivex/sql/setup.sh
 dotnet build Skyline.sln -nologo -v q
 stubs/TdsFront/start.sh

@@ -123,7 +123,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
             {
                 try
                 {
-                    EventLogHelper.WriteEventLog("Unable to start the PDF Converter. The user '" + user + "' is not a Local Administrator, or UAC is turned ON. Error: " + error, "PDF Converter", ConverterEnums.ErrLogType.ErrLogError);
+                    EventLogHelper.WriteEventLog("Unable to start the PDF Converter. The user '" + user + "' is not a Local Administrator, or UAC is turned ON. Error: " + error, "PDF Converter", ConverterEnums.ErrLogType.Error);
                 }
                 catch (Exception) { }
 
@@ -141,7 +141,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
             // log file.
             if (string.IsNullOrEmpty(_instance))
             {
-                EventLogHelper.WriteEventLog("Unable to start the PDF Converter. The database connection has not been set up", "Skyline PDF Converter", ConverterEnums.ErrLogType.ErrLogError);
+                EventLogHelper.WriteEventLog("Unable to start the PDF Converter. The database connection has not been set up", "Skyline PDF Converter", ConverterEnums.ErrLogType.Error);
                 ErrorLog("Unable to start the PDF Converter. The database connection has not been set up", "Skyline PDF Converter");
                 System.Environment.Exit(0);
             }
@@ -151,7 +151,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
             // calls do not try to write to it.
             if (DebugHelper.CreateLogFile("ConverterService.txt") == false)
             {
-                EventLogHelper.WriteEventLog("Unable to create the Logfile directory. Debugging is turned off", "Skyline PDF Converter", ConverterEnums.ErrLogType.ErrLogError);
+                EventLogHelper.WriteEventLog("Unable to create the Logfile directory. Debugging is turned off", "Skyline PDF Converter", ConverterEnums.ErrLogType.Error);
                 _debugMode = false;
             }
             Start();
@@ -245,11 +245,11 @@ namespace Zalrivex.Skyline.Converter.NodeService
             var result = (DbOperation)e.Result;
             switch (result)
             {
-                case DbOperation.Error:
+                case DbOperation.LoginFailed:
                     ErrorLog("Unable to connect to the SQL server instance: " + _instance + "\n\n", "bw_ConnectToSQLCompleted");
                     System.Environment.Exit(0);
                     break;
-                case DbOperation.NotFound:
+                case DbOperation.DatabaseNotExists:
                     ErrorLog("The database does not exist", "bw_ConnectToSQLCompleted");
                     System.Environment.Exit(0);
                     break;
@@ -274,7 +274,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                             {
                                 // Upgrade the database status table
                                 string error = string.Empty;
-                                if (DatabaseHelper.CheckStatuses(dbContext, ref error) == false)
+                                if (DatabaseHelper.CheckStatuses(dbContext, out error) == false)
                                 {
                                     ErrorLog("Error adding the statuses to the Status table: " + error, "bw_ConnectToSQLCompleted");
                                     // MessageBox from a service needs an interactive desktop.
@@ -325,7 +325,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
             // count records which step was running, so the catch block can report "section N".
             int count = 1;
             string error = string.Empty;
-            if (DatabaseHelper.CheckStatuses(dbContext, ref error) == false)
+            if (DatabaseHelper.CheckStatuses(dbContext, out error) == false)
             {
                 ErrorLog("Error checking the Status values in the SkylineConverter database: " + error, "Continue");
                 System.Environment.Exit(0);
@@ -1428,10 +1428,10 @@ namespace Zalrivex.Skyline.Converter.NodeService
                 FileInfo thumbnailInfo = null;
                 // A zip is checked after the pdf, so when both exist the zip size is reported.
                 // Convert.ToInt32 throws for files of 2 GB or more, which the catch turns into 0.
-                if (File.Exists(_node.Path + "\\" + _job.Guid + ".pdf"))
-                    thumbnailInfo = new FileInfo(_node.Path + "\\" + _job.Guid + ".pdf");
-                if (File.Exists(_node.Path + "\\" + _job.Guid + ".zip"))
-                    thumbnailInfo = new FileInfo(_node.Path + "\\" + _job.Guid + ".zip");
+                if (File.Exists(Path.Combine(_node.Path, _job.Guid + ".pdf")))
+                    thumbnailInfo = new FileInfo(Path.Combine(_node.Path, _job.Guid + ".pdf"));
+                if (File.Exists(Path.Combine(_node.Path, _job.Guid + ".zip")))
+                    thumbnailInfo = new FileInfo(Path.Combine(_node.Path, _job.Guid + ".zip"));
 
                 if (thumbnailInfo != null)
                     return Convert.ToInt32(thumbnailInfo.Length);
@@ -1698,7 +1698,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
 
         public int GetPageCount()
         {
-            var inFile = _node.Path + "\\" + _job.Guid + ".pdf";
+            var inFile = Path.Combine(_node.Path, _job.Guid + ".pdf");
             if (!File.Exists(inFile))
                 return 0;
 
@@ -1942,13 +1942,13 @@ namespace Zalrivex.Skyline.Converter.NodeService
                     // See if Neevia produced a 00001.jpg file
                     if (File.Exists(Path.Combine(_node.Path, "00001.jpg")))
                     {
-                        File.Copy(Path.Combine(_node.Path, "00001.jpg"), Path.Combine(_skylineInstance.DocumentsFolder + "\\" + _job.Guid, "00001.jpg"));
+                        File.Copy(Path.Combine(_node.Path, "00001.jpg"), Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), "00001.jpg"));
                     }
 
                     // See if Neevia produced a 00001.jpeg file
                     if (File.Exists(Path.Combine(_node.Path, "00001.jpeg")))
                     {
-                        File.Copy(Path.Combine(_node.Path, "00001.jpeg"), Path.Combine(_skylineInstance.DocumentsFolder + "\\" + _job.Guid, "00001.jpeg"));
+                        File.Copy(Path.Combine(_node.Path, "00001.jpeg"), Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), "00001.jpeg"));
                     }
                 }
                 catch (Exception ex)
@@ -2005,7 +2005,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                     if (file.Name.StartsWith(_job.Guid.ToString()) == false)
                     {
                         if (file.Name.ToLower() != "00001.jpg" && file.Name.ToLower() != "00001.jpeg")
-                            File.Move(file.FullName, Path.Combine(_skylineInstance.DocumentsFolder + "\\" + _job.Guid, file.Name));
+                            File.Move(file.FullName, Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), file.Name));
                     }
                 }
             }
@@ -2024,8 +2024,8 @@ namespace Zalrivex.Skyline.Converter.NodeService
             try
             {
                 // Copy the PDF to the document folder on the server (if it is not already there)
-                if (File.Exists(Path.Combine(_skylineInstance.DocumentsFolder + "\\" + _job.Guid, _job.Guid + ".pdf")) == false)
-                    File.Copy(Path.Combine(_node.Path, (_job.Guid + ".pdf")), Path.Combine(_skylineInstance.DocumentsFolder + "\\" + _job.Guid, _job.Guid + ".pdf"));
+                if (File.Exists(Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), _job.Guid + ".pdf")) == false)
+                    File.Copy(Path.Combine(_node.Path, (_job.Guid + ".pdf")), Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), _job.Guid + ".pdf"));
             }
             catch (Exception ex)
             {
@@ -2156,7 +2156,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                 // The PDF is preferred, and the <guid>.zip is used only when there is no PDF.
                 if (File.Exists(localFileName))
                 {
-                    serverFileName = Path.Combine(_skylineInstance.DocumentsFolder + "\\" + _job.Guid, _job.Guid + ".pdf");
+                    serverFileName = Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), _job.Guid + ".pdf");
                     DebugLog("Copying PDF file to the server: " + serverFileName);
                 }
                 else // The source file might have been a Zip
@@ -2166,7 +2166,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                     DebugLog("Looking for ZIP: " + localFileName);
                     if (File.Exists(localFileName))
                     {
-                        serverFileName = Path.Combine(_skylineInstance.DocumentsFolder + "\\" + _job.Guid, _job.Guid + ".zip");
+                        serverFileName = Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), _job.Guid + ".zip");
                         DebugLog("Copying ZIP file to the server: " + serverFileName);
                     }
                     else
@@ -2201,7 +2201,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                 section = 3;
                 localFileName = Path.Combine(_node.Path, "00001.jpg");
                 DebugLog("Thumbnail image name: " + localFileName);
-                serverFileName = Path.Combine(_skylineInstance.DocumentsFolder + "\\" + _job.Guid, "00001.jpg");
+                serverFileName = Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), "00001.jpg");
                 DebugLog("Copying small jpg thumbnail to the server: " + serverFileName);
 
                 // An existing thumbnail counts as success. A missing local thumbnail is skipped

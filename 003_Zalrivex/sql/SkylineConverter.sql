@@ -60,3 +60,13 @@ CREATE TABLE IF NOT EXISTS `ConversionHistory` (
   `EndTime` DATETIME(3) NOT NULL,
   `TotalTime` DOUBLE NOT NULL DEFAULT 0
 );
+
+-- The converter service starts only when the Status table holds rows.
+INSERT INTO `Status` SELECT UUID(), 'Ready' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `Status` WHERE `Name` = 'Ready');
+INSERT INTO `Status` SELECT UUID(), 'Moving File to node' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `Status` WHERE `Name` = 'Moving File to node');
+INSERT INTO `Status` SELECT UUID(), 'Creating Pdf' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `Status` WHERE `Name` = 'Creating Pdf');
+INSERT INTO `Status` SELECT UUID(), 'Creating Thumbnails' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `Status` WHERE `Name` = 'Creating Thumbnails');
+INSERT INTO `Status` SELECT UUID(), 'Resizing Thumbnails' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `Status` WHERE `Name` = 'Resizing Thumbnails');
+INSERT INTO `Status` SELECT UUID(), 'Moving files to Skyline' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `Status` WHERE `Name` = 'Moving files to Skyline');
+INSERT INTO `Status` SELECT UUID(), 'Complete' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `Status` WHERE `Name` = 'Complete');
+INSERT INTO `Status` SELECT UUID(), 'Error' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM `Status` WHERE `Name` = 'Error');

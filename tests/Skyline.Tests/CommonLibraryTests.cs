@@ -13,10 +13,11 @@ using Zalrivex.Skyline.Converter.Common;
 
 namespace Skyline.Tests
 {
-    /// <summary>The shared library's file-level jobs; none needs the database.</summary>
+    /// <summary>The shared library's file-level jobs; none needs the database (the collection keeps port 25 for one test at a time).</summary>
+    [Collection("Database")]
     public class CommonLibraryTests
     {
-        private static string NewFolder()
+        internal static string NewFolder()
         {
             var path = Path.Combine(Path.GetTempPath(), "skyline-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);

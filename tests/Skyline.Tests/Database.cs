@@ -20,14 +20,19 @@ namespace Skyline.Tests
 
         protected DatabaseTest()
         {
-            Db.Delete(Db.Jobs);
-            Db.Delete(Db.Errors);
-            Db.Delete(Db.ConversionHistories);
-            Db.Delete(Db.PdfConverters);
-            Db.Delete(Db.SkylineInstances);
-            Db.SaveChanges();
+            ClearTables(Db);
+        }
+
+        public static void ClearTables(EntitiesModel db)
+        {
+            db.Delete(db.Jobs);
+            db.Delete(db.Errors);
+            db.Delete(db.ConversionHistories);
+            db.Delete(db.PdfConverters);
+            db.Delete(db.SkylineInstances);
+            db.SaveChanges();
             string error;
-            DatabaseHelper.CheckStatuses(Db, out error);
+            DatabaseHelper.CheckStatuses(db, out error);
         }
 
         protected Guid StatusId(string name)

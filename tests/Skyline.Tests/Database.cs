@@ -68,7 +68,7 @@ namespace Skyline.Tests
             return row.GetType().GetProperty(name).GetValue(row);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Db.Dispose();
         }

@@ -1942,13 +1942,13 @@ namespace Zalrivex.Skyline.Converter.NodeService
                     // See if Neevia produced a 00001.jpg file
                     if (File.Exists(Path.Combine(_node.Path, "00001.jpg")))
                     {
-                        File.Copy(Path.Combine(_node.Path, "00001.jpg"), Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), "00001.jpg"));
+                        File.Copy(Path.Combine(_node.Path, "00001.jpg"), Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString(), "00001.jpg"));
                     }
 
                     // See if Neevia produced a 00001.jpeg file
                     if (File.Exists(Path.Combine(_node.Path, "00001.jpeg")))
                     {
-                        File.Copy(Path.Combine(_node.Path, "00001.jpeg"), Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), "00001.jpeg"));
+                        File.Copy(Path.Combine(_node.Path, "00001.jpeg"), Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString(), "00001.jpeg"));
                     }
                 }
                 catch (Exception ex)
@@ -2005,7 +2005,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                     if (file.Name.StartsWith(_job.Guid.ToString()) == false)
                     {
                         if (file.Name.ToLower() != "00001.jpg" && file.Name.ToLower() != "00001.jpeg")
-                            File.Move(file.FullName, Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), file.Name));
+                            File.Move(file.FullName, Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString(), file.Name));
                     }
                 }
             }
@@ -2024,8 +2024,8 @@ namespace Zalrivex.Skyline.Converter.NodeService
             try
             {
                 // Copy the PDF to the document folder on the server (if it is not already there)
-                if (File.Exists(Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), _job.Guid + ".pdf")) == false)
-                    File.Copy(Path.Combine(_node.Path, (_job.Guid + ".pdf")), Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), _job.Guid + ".pdf"));
+                if (File.Exists(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString(), _job.Guid + ".pdf")) == false)
+                    File.Copy(Path.Combine(_node.Path, (_job.Guid + ".pdf")), Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString(), _job.Guid + ".pdf"));
             }
             catch (Exception ex)
             {
@@ -2156,7 +2156,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                 // The PDF is preferred, and the <guid>.zip is used only when there is no PDF.
                 if (File.Exists(localFileName))
                 {
-                    serverFileName = Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), _job.Guid + ".pdf");
+                    serverFileName = Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString(), _job.Guid + ".pdf");
                     DebugLog("Copying PDF file to the server: " + serverFileName);
                 }
                 else // The source file might have been a Zip
@@ -2166,7 +2166,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                     DebugLog("Looking for ZIP: " + localFileName);
                     if (File.Exists(localFileName))
                     {
-                        serverFileName = Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), _job.Guid + ".zip");
+                        serverFileName = Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString(), _job.Guid + ".zip");
                         DebugLog("Copying ZIP file to the server: " + serverFileName);
                     }
                     else
@@ -2201,7 +2201,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                 section = 3;
                 localFileName = Path.Combine(_node.Path, "00001.jpg");
                 DebugLog("Thumbnail image name: " + localFileName);
-                serverFileName = Path.Combine(Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString()), "00001.jpg");
+                serverFileName = Path.Combine(_skylineInstance.DocumentsFolder, _job.Guid.ToString(), "00001.jpg");
                 DebugLog("Copying small jpg thumbnail to the server: " + serverFileName);
 
                 // An existing thumbnail counts as success. A missing local thumbnail is skipped

@@ -361,7 +361,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                         }
                     }
                     count = 3;
-                    if (TestDir(_node.Path, true) == false)
+                    if (TestDir(_node.Path, false) == false)
                     {
                         ErrorLog("Unable to start the PDF Converter because it does not have full access to " + _node.Path, "Fatal Error");
                         System.Environment.Exit(0);
@@ -417,13 +417,10 @@ namespace Zalrivex.Skyline.Converter.NodeService
                     DebugLog("DCStart service status: " + _pdfConverterServiceStatus);
 
                     count = 7;
-                    // _neeviaInFolder is itself a folder path, so DirectoryName gives its parent.
-                    // The DEF_FOLDERS directory is cleared, not IN itself.
-                    var fi = new FileInfo(_neeviaInFolder);
                     // Clear the Neevia IN folder
-                    if (Directory.Exists(fi.DirectoryName))
+                    if (Directory.Exists(_neeviaInFolder))
                     {
-                        ClearFolder(fi.DirectoryName);
+                        ClearFolder(_neeviaInFolder);
                     }
                     // Clear the PDF converters conversion folder
                     if (ClearConversionFolder() == false)
@@ -472,70 +469,80 @@ namespace Zalrivex.Skyline.Converter.NodeService
 
         private void TimerWatchdog(object sender, ElapsedEventArgs e)
         {
-            // This runs on each watchdog tick on a timer thread, alongside TimerTick. It only
-            // reads the database through its own context, and it calls
-            // RestartConverterAndSetToError, which also acts on the shared _job.
-            _officeRestartCounter++;
-
-            // The watchdog runs every 2000 ms, so 900 ticks is about 30 minutes between scans for
-            // stuck Office programs.
-            if (_officeRestartCounter > 900)   // 900 = 15 minutes
+            // The watchdog is stopped while its own tick runs, so a reset that takes longer than
+            // the 2 second interval is not started again on another thread.
+            _timerWatchdog.Stop();
+            try
             {
-                _officeRestartCounter = 0;
-                DebugLog("*** Watchdog timer looking for stuck Office programs at " + DateTime.Now);
+                // This runs on each watchdog tick on a timer thread, alongside TimerTick. It only
+                // reads the database through its own context, and it calls
+                // RestartConverterAndSetToError, which also acts on the shared _job.
+                _officeRestartCounter++;
 
-                KillStuckOfficePrograms(_officeTimeout);
-            }
-
-            string error;
-            // A fresh context is used here because this handler runs on a different thread from
-            // the shared dbContext used by the conversion.
-            using (EntitiesModel dbContext = new EntitiesModel(_connectionString))
-            {
-                DateTime? jobStartTime = DatabaseHelper.GetConverterStartTime(dbContext, _PdfConverterId);
-                if (jobStartTime != null)
+                // The watchdog runs every 2000 ms, so 900 ticks is about 30 minutes between scans for
+                // stuck Office programs.
+                if (_officeRestartCounter > 900)   // 900 = 15 minutes
                 {
-                    // The watchdog allows the Neevia timeout plus 3 minutes. With the minimum of 7
-                    // minutes, a job that started at 10:00 is treated as stuck after 10:10, which
-                    // leaves CreatePdf time to hit its own timeout first.
-                    DateTime jobStartTimeTimeout = Convert.ToDateTime(jobStartTime).AddMinutes((_neeviaTimeout) + 3); // add an extra 3 minutes
-                    if (_StartTimeLogged == false)
+                    _officeRestartCounter = 0;
+                    DebugLog("*** Watchdog timer looking for stuck Office programs at " + DateTime.Now);
+
+                    KillStuckOfficePrograms(_officeTimeout);
+                }
+
+                string error;
+                // A fresh context is used here because this handler runs on a different thread from
+                // the shared dbContext used by the conversion.
+                using (EntitiesModel dbContext = new EntitiesModel(_connectionString))
+                {
+                    DateTime? jobStartTime = DatabaseHelper.GetConverterStartTime(dbContext, _PdfConverterId);
+                    if (jobStartTime != null)
                     {
-                        DebugLog("*** Watchdog timer - Job start time: " + jobStartTime + ". Timeout time: " + jobStartTimeTimeout);
-                        _StartTimeLogged = true;
+                        // The watchdog allows the Neevia timeout plus 3 minutes. With the minimum of 7
+                        // minutes, a job that started at 10:00 is treated as stuck after 10:10, which
+                        // leaves CreatePdf time to hit its own timeout first.
+                        DateTime jobStartTimeTimeout = Convert.ToDateTime(jobStartTime).AddMinutes((_neeviaTimeout) + 3); // add an extra 3 minutes
+                        if (_StartTimeLogged == false)
+                        {
+                            DebugLog("*** Watchdog timer - Job start time: " + jobStartTime + ". Timeout time: " + jobStartTimeTimeout);
+                            _StartTimeLogged = true;
+                        }
+
+                        if (System.DateTime.Now > jobStartTimeTimeout)
+                        {
+                            error = "The PDF Converter has timed out at while converting document '" + _job.Filename + "'. The job started at " + jobStartTime + " on PC '" + _pcName + "' at URL " + _skylineInstance.SkylineUrl + ". The timeout value was: " + jobStartTimeTimeout;
+                            DebugLog("*** " + error);
+                            ErrorLog(error, "TimerWatchdog");
+                            DebugLog("*** Sending error email");
+                            if (_emailErrors)
+                                SendEmail("PDF Converter timeout", error);
+                            RestartConverterAndSetToError();
+                            return;
+                        }
+                    }
+                    else
+                    {
+                        _StartTimeLogged = false;
                     }
 
-                    if (System.DateTime.Now > jobStartTimeTimeout)
-                    {
-                        error = "The PDF Converter has timed out at while converting document '" + _job.Filename + "'. The job started at " + jobStartTime + " on PC '" + _pcName + "' at URL " + _skylineInstance.SkylineUrl + ". The timeout value was: " + jobStartTimeTimeout;
-                        DebugLog("*** " + error);
-                        ErrorLog(error, "TimerWatchdog");
-                        DebugLog("*** Sending error email");
-                        if (_emailErrors)
-                            SendEmail("PDF Converter timeout", error);
-                        RestartConverterAndSetToError();
+                    // When the converter is still online the watchdog has nothing to do. Falling out
+                    // of the using block means the converter was set offline while running.
+                    if (DatabaseHelper.IsConverterOnline(dbContext, _PdfConverterId))
                         return;
-                    }
                 }
-                else
-                {
-                    _StartTimeLogged = false;
-                }
+                DebugLog("*** The Watchdog timer kicked in because the Converter was set offline.");
+                error = "The PDF Converter was taken offline while converting document '" + _job.Filename + "' on PC '" + _pcName + "' at URL " + _skylineInstance.SkylineUrl;
+                ErrorLog(error, "TimerWatchdog");
 
-                // When the converter is still online the watchdog has nothing to do. Falling out
-                // of the using block means the converter was set offline while running.
-                if (DatabaseHelper.IsConverterOnline(dbContext, _PdfConverterId))
-                    return;
+                if (_emailErrors)
+                    SendEmail("PDF Converter offline", error);
+
+                DebugLog("*** Setting document to Error and restating the PDF Converter ");
+                RestartConverterAndSetToError();
             }
-            DebugLog("*** The Watchdog timer kicked in because the Converter was set offline.");
-            error = "The PDF Converter was taken offline while converting document '" + _job.Filename + "' on PC '" + _pcName + "' at URL " + _skylineInstance.SkylineUrl;
-            ErrorLog(error, "TimerWatchdog");
-
-            if (_emailErrors)
-                SendEmail("PDF Converter offline", error);
-
-            DebugLog("*** Setting document to Error and restating the PDF Converter ");
-            RestartConverterAndSetToError();
+            finally
+            {
+                _timerWatchdog.Start();
+            }
         }
 
         private void RestartConverterAndSetToError()
@@ -642,6 +649,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
             var backgroundWatcher = new Timer();
             backgroundWatcher.Elapsed += backgroundWatcher_Elapsed;
             backgroundWatcher.Interval = 10000; // 10 seconds
+            backgroundWatcher.AutoReset = false;
 
             DebugLog("Looking for Office applications that have been running for more than " + timeout.ToString() + " minutes");
             // A new worker replaces _bwKillOffice on each call, and the elapsed handler always
@@ -650,6 +658,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
             _bwKillOffice.DoWork += new DoWorkEventHandler(_bwKillOffice_DoWork);
             _bwKillOffice.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_bwKillOffice_RunWorkerCompleted);
             _bwKillOffice.RunWorkerAsync(timeout);
+            backgroundWatcher.Start();
         }
 
         private void backgroundWatcher_Elapsed(object sender, ElapsedEventArgs e)
@@ -1928,8 +1937,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                 ImageHelper.ResizeImages(System.Drawing.Imaging.ImageFormat.Jpeg, null, _node, 450, "jpeg");
                 ImageHelper.ResizeImages(System.Drawing.Imaging.ImageFormat.Jpeg, null, _node, 80, "jpg");
 
-                // timeout carries on from the conversion loop, so this wait may already be past
-                // its limit and exit at once.
+                timeout = 0;
                 while (!(File.Exists(Path.Combine(_node.Path, "00001.jpg"))))
                 {
                     Thread.Sleep(500);

@@ -70,6 +70,21 @@ namespace Skyline.Tests
             Assert.Contains("first message", File.ReadAllText(old));
             Assert.DoesNotContain("first message", File.ReadAllText(path));
             Assert.Contains("after rollover", File.ReadAllText(path));
+
+            // A file where the log folder should be: the folder can't be made, and logging still
+            // returns to its caller.
+            var current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = NewFolder();
+            try
+            {
+                File.WriteAllText("C:\\Skyline\\Logfiles", "not a folder");
+                DebugHelper.LogMessage("no folder", name);
+                DebugHelper.LogMessage("no folder", name, "Test");
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
         }
 
         [Fact]
@@ -93,13 +108,16 @@ namespace Skyline.Tests
             var node = new PdfConverter { Path = NewFolder() };
             WriteJpeg(Path.Combine(node.Path, Guid.NewGuid() + "2.jpg"), 200, 400);
 
-            ImageHelper.ResizeImages(100, 100, ImageFormat.Jpeg, null, node, "jpeg");
+            Assert.True(ImageHelper.ResizeImages(100, 100, ImageFormat.Jpeg, null, node, "jpeg"));
 
             using (var image = Image.FromFile(Path.Combine(node.Path, "00002.jpeg")))
             {
                 Assert.Equal(50, image.Width);
                 Assert.Equal(100, image.Height);
             }
+
+            File.WriteAllText(Path.Combine(node.Path, Guid.NewGuid() + "3.jpg"), "not an image");
+            Assert.False(ImageHelper.ResizeImages(100, 100, ImageFormat.Jpeg, null, node, "jpeg"));
         }
 
         [Fact]

@@ -87,8 +87,10 @@ namespace Zalrivex.Skyline.Converter.Common
             if (!File.Exists(path1))
             {
                 // Re-enters CreateLogFile, which only calls back here when the file exists, so
-                // this recursion ends after one step.
-                CreateLogFile(filename);
+                // this recursion ends after one step. A file that cannot be created has no size
+                // to check.
+                if (CreateLogFile(filename) == false)
+                    return;
             }
             var file = new FileInfo(path1);
             var fileOld = new FileInfo(path2);

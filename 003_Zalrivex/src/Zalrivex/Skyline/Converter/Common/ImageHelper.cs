@@ -39,7 +39,8 @@ namespace Zalrivex.Skyline.Converter.Common
         /// <summary>
         /// Resizes the images with the HEIGH and WIDTH
         /// </summary>
-        public static void ResizeImages(int width, int height, System.Drawing.Imaging.ImageFormat format, string [] imageList, PdfConverter node, string exten)
+        /// <returns>False when an image could not be loaded, resized or saved</returns>
+        public static bool ResizeImages(int width, int height, System.Drawing.Imaging.ImageFormat format, string [] imageList, PdfConverter node, string exten)
         {
             try
             {
@@ -51,41 +52,48 @@ namespace Zalrivex.Skyline.Converter.Common
 
                 foreach (var fi in imageList)
                 {
-                    var img = Image.FromFile(fi);
-
-                    img.RotateFlip(RotateFlipType.Rotate180FlipNone);
-                    img.RotateFlip(RotateFlipType.Rotate180FlipNone);
-
-                    int targetWidth = width;
-
-                    //Height * width/Width
-                    int tempheight = img.Height * targetWidth / img.Width;
-
-                    // Over the height limit, the width is recomputed instead. With a limit of
-                    // 1000, the 1000x1400 page becomes 714x1000, which keeps the aspect ratio.
-                    if (tempheight > height)
+                    using (var img = Image.FromFile(fi))
                     {
-                        targetWidth = img.Width * height / img.Height;
-                        tempheight = height;
+                        img.RotateFlip(RotateFlipType.Rotate180FlipNone);
+                        img.RotateFlip(RotateFlipType.Rotate180FlipNone);
+
+                        int targetWidth = width;
+
+                        //Height * width/Width
+                        int tempheight = img.Height * targetWidth / img.Width;
+
+                        // Over the height limit, the width is recomputed instead. With a limit of
+                        // 1000, the 1000x1400 page becomes 714x1000, which keeps the aspect ratio.
+                        if (tempheight > height)
+                        {
+                            targetWidth = img.Width * height / img.Height;
+                            tempheight = height;
+                        }
+
+                        using (Image t = img.GetThumbnailImage(targetWidth, tempheight, null, new IntPtr()))
+                        {
+                            img.Dispose();
+
+                            // save the resized file
+                            string filename = Path.GetFileName(fi);
+                            // The output name comes from the page number parsed from the source name. It
+                            // can overwrite a source file when that name and extension match.
+                            string filenumber = GenerateFileNumber(1000, GetFileNumber(filename));
+
+                            string fileLocation = Path.Combine(node.Path, filenumber + "." + exten);
+                            t.Save(fileLocation, format);
+                            t.Dispose();
+                        }
                     }
-
-                    Image t = img.GetThumbnailImage(targetWidth, tempheight, null, new IntPtr());
-                    img.Dispose();
-
-                    // save the resized file
-                    string filename = Path.GetFileName(fi);
-                    // The output name comes from the page number parsed from the source name. It
-                    // can overwrite a source file when that name and extension match.
-                    string filenumber = GenerateFileNumber(1000, GetFileNumber(filename));
-
-                    string fileLocation = Path.Combine(node.Path, filenumber + "." + exten);
-                    t.Save(fileLocation, format);
-                    t.Dispose();
                 }
             }
             catch (Exception)
             {
+                // Any failure stops the loop. Pages saved before it stay on disk.
+                return false;
             }
+
+            return true;
         }
 
         public static bool ResizeImages(System.Drawing.Imaging.ImageFormat format, string [] imageList, PdfConverter node, int maxWidth, string extn)
@@ -100,38 +108,41 @@ namespace Zalrivex.Skyline.Converter.Common
                 foreach (var fi in imageList)
                 {
                     int width = 80, height =100;
-                    var img = Image.FromFile(fi);
-
-                    var aspectRatio = (float) img.Height/(float) img.Width;
-
-                    img.RotateFlip(RotateFlipType.Rotate180FlipNone);
-                    img.RotateFlip(RotateFlipType.Rotate180FlipNone);
-
-                    // Only wider images are shrunk. Narrower ones are written back at their own
-                    // size.
-                    if (img.Width > maxWidth)
+                    using (var img = Image.FromFile(fi))
                     {
-                        width = maxWidth;
-                        // The height is truncated: a 1200x1700 page at max width 800 gives
-                        // 800x1133.
-                        height = (int) (width*aspectRatio);
+                        var aspectRatio = (float) img.Height/(float) img.Width;
+
+                        img.RotateFlip(RotateFlipType.Rotate180FlipNone);
+                        img.RotateFlip(RotateFlipType.Rotate180FlipNone);
+
+                        // Only wider images are shrunk. Narrower ones are written back at their own
+                        // size.
+                        if (img.Width > maxWidth)
+                        {
+                            width = maxWidth;
+                            // The height is truncated: a 1200x1700 page at max width 800 gives
+                            // 800x1133.
+                            height = (int) (width*aspectRatio);
+                        }
+                        else
+                        {
+                            width = img.Width;
+                            height = img.Height;
+                        }
+
+                        using (Image t = img.GetThumbnailImage(width, height, null, new IntPtr()))
+                        {
+                            img.Dispose();
+
+                            // save the resized file
+                            string filename = Path.GetFileName(fi);
+                            string filenumber = GenerateFileNumber(1000, GetFileNumber(filename));
+
+                            string fileLocation = Path.Combine(node.Path, filenumber + "." + extn);
+                            t.Save(fileLocation, format);
+                            t.Dispose();
+                        }
                     }
-                    else
-                    {
-                        width = img.Width;
-                        height = img.Height;
-                    }
-
-                    Image t = img.GetThumbnailImage(width, height, null, new IntPtr());
-                    img.Dispose();
-
-                    // save the resized file
-                    string filename = Path.GetFileName(fi);
-                    string filenumber = GenerateFileNumber(1000, GetFileNumber(filename));
-
-                    string fileLocation = Path.Combine(node.Path, filenumber + "." + extn);
-                    t.Save(fileLocation, format);
-                    t.Dispose();
                 }
             }
             catch (Exception)

@@ -16,22 +16,23 @@ namespace Zalrivex.Skyline.Converter.Common
         /// </summary>
         /// <param name="serviceName"> The service name.</param>
         /// <param name="timeoutMilliseconds"></param>
-        public static void StartService(string serviceName, int timeoutMilliseconds)
+        /// <returns>False when the service could not be started or did not reach Running in time</returns>
+        public static bool StartService(string serviceName, int timeoutMilliseconds)
         {
-            // Every failure is swallowed, so callers cannot tell whether the service reached
-            // Running before the timeout; the call simply returns.
             var controller = new ServiceController(serviceName);
             try
             {
                 var timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
-                // Start throws if the service is already running or cannot be found; that
-                // exception is swallowed by the empty catch below.
+                // Start throws if the service is already running or cannot be found; the catch
+                // below turns that into false.
                 controller.Start();
                 controller.WaitForStatus(ServiceControllerStatus.Running, timeout);
             }
             catch (Exception)
             {
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -39,7 +40,8 @@ namespace Zalrivex.Skyline.Converter.Common
         /// </summary>
         /// <param name="serviceName"> The service name.</param>
         /// <param name="timeoutMilliseconds"></param>
-        public static void StopService(string serviceName, int timeoutMilliseconds)
+        /// <returns>False when the service could not be stopped or did not reach Stopped in time</returns>
+        public static bool StopService(string serviceName, int timeoutMilliseconds)
         {
             var controller = new ServiceController(serviceName);
             try
@@ -47,12 +49,14 @@ namespace Zalrivex.Skyline.Converter.Common
                 var timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
                 controller.Stop();
                 // WaitForStatus throws System.ServiceProcess.TimeoutException if Stopped is not
-                // reached in time; the catch hides that too.
+                // reached in time; the catch turns that into false too.
                 controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
             }
             catch
             {
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -68,10 +72,12 @@ namespace Zalrivex.Skyline.Converter.Common
                 var millisec1 = Environment.TickCount;
                 var timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
 
-                // Stop throws if the service is already stopped, which skips the start as well, so
-                // this only restarts a service that was running.
-                controller.Stop();
-                controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                // Only stops when needed, so a stopped service is simply started.
+                if (controller.Status != ServiceControllerStatus.Stopped)
+                {
+                    controller.Stop();
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                }
 
                 // count the rest of the timeout
                 var millisec2 = Environment.TickCount;
@@ -178,30 +184,29 @@ namespace Zalrivex.Skyline.Converter.Common
             processTimeout = minutesRunning;
             var processes = System.Diagnostics.Process.GetProcessesByName(processName);
 
+            var killedAll = true;
             foreach (var proc in processes)
             {
-                // Compares local times. Example: started 10:00 with minutesRunning 30, killed only
-                // after 10:30. With 0, any process already started is killed.
-                var timed = proc.StartTime.AddMinutes(minutesRunning) < DateTime.Now; // has it been running for the allotted time or more.
-
-                if (timed)
+                // Try to kill the process.
+                try
                 {
-                    // Try to kill the process.
-                    try
+                    // Compares local times. Example: started 10:00 with minutesRunning 30, killed only
+                    // after 10:30. With 0, any process already started is killed.
+                    var timed = proc.StartTime.AddMinutes(minutesRunning) < DateTime.Now; // has it been running for the allotted time or more.
+
+                    if (timed)
                     {
-                        // StartTime itself can throw for a process that exits or is inaccessible,
-                        // and that is outside this try, so it reaches the caller.
                         proc.Kill();
                     }
-                    catch (Exception)
-                    {
-                        // Stops at the first failed kill; later matching processes are left
-                        // running and false is returned.
-                        return false;
-                    }
+                }
+                catch (Exception)
+                {
+                    // A process that exits or is inaccessible fails here; the later matching
+                    // processes are still tried and false is returned.
+                    killedAll = false;
                 }
             }
-            return true;
+            return killedAll;
         }
 
         /// <summary>
@@ -215,8 +220,15 @@ namespace Zalrivex.Skyline.Converter.Common
             var foundIt = false;
             foreach (var proc in processes)
             {
-                // We found an active process with this name. Kill it now.
-                proc.Kill();
+                // We found an active process with this name. Kill it now. One that has already
+                // exited or cannot be killed is left to the recount below.
+                try
+                {
+                    proc.Kill();
+                }
+                catch (Exception)
+                {
+                }
                 foundIt = true;
             }
             if (foundIt)
@@ -280,7 +292,7 @@ namespace Zalrivex.Skyline.Converter.Common
 
         private static void _bwStart_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            DebugLog("Service started");
+            DebugLog(e.Result.ToString() == "true" ? "Service started" : "!! Unable to start service");
             DebugLog("");
         }
 
@@ -294,9 +306,9 @@ namespace Zalrivex.Skyline.Converter.Common
                 sc.Start();
 
                 DebugLog("Waiting for service to start: " + serviceToControl);
-                // Waits with no timeout, so a service that never reaches Running blocks this
-                // background thread indefinitely.
-                sc.WaitForStatus(ServiceControllerStatus.Running);
+                // Waits up to 3 minutes, as the converter does for DCStart, so a service that
+                // never reaches Running ends in the catch below.
+                sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMinutes(3));
 
                 e.Result = "true";
             }
@@ -349,8 +361,7 @@ namespace Zalrivex.Skyline.Converter.Common
 
         private static void _bw_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            // Logged even when DoWork caught an error, since the restart handler sets no result.
-            DebugLog("Service restarted");
+            DebugLog(e.Result.ToString() == "true" ? "Service restarted" : "!! Unable to restart service");
         }
 
         private static void _bw_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -374,11 +385,13 @@ namespace Zalrivex.Skyline.Converter.Common
                 sc.Start();
 
                 DebugLog("Waiting for service to start: " + serviceToControl);
-                sc.WaitForStatus(ServiceControllerStatus.Running);
+                sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMinutes(3));
+                e.Result = "true";
             }
             catch (Exception ex)
             {
                 ErrorLog("Error restarting service " + serviceToControl + ": " + ex.Message, "_bw_DoWork");
+                e.Result = "false";
             }
 
         }

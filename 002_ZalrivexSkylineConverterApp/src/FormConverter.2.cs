@@ -61,7 +61,8 @@ namespace Zalrivex.Skyline.Converter.App
                 catch (Exception exception)
                 {
                     // On failure only the innermost exception's message is shown, and the pending
-                    // deletes stay in the context.
+                    // deletes are dropped from the context.
+                    dbContext.ClearChanges();
                     MessageBox.Show(exception.GetBaseException().Message);
 
                 }

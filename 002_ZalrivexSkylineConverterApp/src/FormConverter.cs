@@ -133,6 +133,8 @@ namespace Zalrivex.Skyline.Converter.App
                 catch( Exception err )
                 {
                     DebugLog( "!! Unexpected error in Delete PDF Converter: " + err.Message );
+                    dbContext.ClearChanges();
+                    MessageBox.Show( err.GetBaseException().Message );
                 }
             }
 
@@ -247,12 +249,11 @@ namespace Zalrivex.Skyline.Converter.App
         private void UxButtonAddWebsite_Click( object sender, EventArgs e )
         {
             string matchingUrl = string.Empty;
-            string currentWebsite = UxTextBoxInstanceName.Text;
+            string currentWebsite = UxTextBoxInstanceName.Text.Trim();
 
             // Check that name does not already exist
             _skyineWebsites = DatabaseHelper.GetSkylineInstances( dbContext );
-            // This checks the name as typed, untrimmed, but the name is stored trimmed, so a name
-            // with stray spaces can get past the duplicate check.
+            // The name is checked trimmed, as it is stored.
             matchingUrl = ( from s in _skyineWebsites where s.Name == currentWebsite select s.Name ).FirstOrDefault();
 
             if( string.IsNullOrEmpty( matchingUrl ) == false )
@@ -303,6 +304,8 @@ namespace Zalrivex.Skyline.Converter.App
 
                 if( url.StartsWith( "http://" ) )
                     url = url.Substring( "http://".Length );
+                if( url.StartsWith( "https://" ) )
+                    url = url.Substring( "https://".Length );
 
                 while( url.Contains( "/" ) )
                 {

@@ -116,6 +116,19 @@ namespace Telerik.OpenAccess
             _deleted.Clear();
         }
 
+        /// <summary>Drops the Add and Delete calls not yet saved and puts changed objects back to the values read.</summary>
+        public void ClearChanges()
+        {
+            _added.Clear();
+            _deleted.Clear();
+            foreach (var tracked in _identity.Values)
+            {
+                var columns = Descriptor(tracked.Entity).Columns;
+                for (var i = 0; i < columns.Count; i++)
+                    columns[i].MemberAccessor.SetValue(tracked.Entity, tracked.Original[i]);
+            }
+        }
+
         public void Dispose()
         {
             if (_connection != null)

@@ -7,10 +7,10 @@ cd "$(dirname "$0")"
 root=$(pwd)
 ./install.sh
 dotnet build Skyline.sln -nologo -v q
-003_Zalrivex/sql/setup.sh
+Zalrivex.Skyline.Converter.Common/sql/setup.sh
 stubs/TdsFront/start.sh
 mkdir -p "run/C:\\Skyline" run/upload run/documents run/errors run/driver
-[ -f "run/C:\\Skyline/PDFConverter.XML" ] || cp 001_ZalrivexSkylineConverterNodeServ/PDFConverter.XML "run/C:\\Skyline/"
+[ -f "run/C:\\Skyline/PDFConverter.XML" ] || cp Zalrivex.Skyline.Converter.NodeService/PDFConverter.XML "run/C:\\Skyline/"
 mono stubs/Neevia/bin/Debug/net48/Neevia.exe run/Neevia
 cd run
 background() { name=$1; shift; pkill -f -- "${@: -1}" 2>/dev/null || true; setsid nohup "$@" > "$name.log" 2>&1 < /dev/null & }
@@ -18,5 +18,5 @@ background site mono "$root/stubs/SkylineSite/bin/Debug/net48/SkylineSite.exe" s
 background scheduler mono "$root/stubs/PdfScheduler/bin/Debug/net48/PdfScheduler.exe"
 background smtp python3 -m smtpd -n -c DebuggingServer 127.0.0.1:25
 rm -f service.lock
-background service xvfb-run -a mono-service --debug -d:"$root/run" -l:"$root/run/service.lock" "$root/001_ZalrivexSkylineConverterNodeServ/bin/Debug/net48/Zalrivex.Skyline.Converter.NodeService.exe"
+background service xvfb-run -a mono-service --debug -d:"$root/run" -l:"$root/run/service.lock" "$root/Zalrivex.Skyline.Converter.NodeService/bin/Debug/net48/Zalrivex.Skyline.Converter.NodeService.exe"
 echo "Started. Service log: run/C:\\Skyline/Logfiles/ConverterService.txt; site calls: run/site-calls.txt"

@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 ./install.sh
-003_Zalrivex/sql/setup.sh
+Zalrivex.Skyline.Converter.Common/sql/setup.sh
 dotnet build Skyline.sln -nologo -v q
 stubs/TdsFront/start.sh
 rm -rf tests/Skyline.Tests/TestResults

@@ -63,16 +63,16 @@ namespace Zalrivex.Skyline.Converter.App
             this.UxButtonTestURL = new System.Windows.Forms.Button();
             this.labelInstanceUpload = new System.Windows.Forms.Label();
             this.UxTextBoxInstanceUpload = new System.Windows.Forms.TextBox();
-            this.radButton4 = new System.Windows.Forms.Button();
+            this.UxButtonInstanceUpload = new System.Windows.Forms.Button();
             this.labelInstanceDocuments = new System.Windows.Forms.Label();
             this.UxTextBoxInstanceDocuments = new System.Windows.Forms.TextBox();
-            this.radButton5 = new System.Windows.Forms.Button();
+            this.UxButtonInstanceDocuments = new System.Windows.Forms.Button();
             this.labelInstanceErrors = new System.Windows.Forms.Label();
             this.UxTextBoxInstanceErrors = new System.Windows.Forms.TextBox();
-            this.radButton6 = new System.Windows.Forms.Button();
+            this.UxButtonInstanceErrors = new System.Windows.Forms.Button();
             this.labelInstanceDriver = new System.Windows.Forms.Label();
             this.UxTextBoxInstanceDriver = new System.Windows.Forms.TextBox();
-            this.radButton7 = new System.Windows.Forms.Button();
+            this.UxButtonInstanceDriver = new System.Windows.Forms.Button();
             this.UxCheckBoxWebsiteOnline = new System.Windows.Forms.CheckBox();
             this.UxButtonAddWebsite = new System.Windows.Forms.Button();
             this.UxButtonUpdateWebsite = new System.Windows.Forms.Button();
@@ -249,7 +249,7 @@ namespace Zalrivex.Skyline.Converter.App
             this.UxButtonConverterIn.Name = "UxButtonConverterIn";
             this.UxButtonConverterIn.Size = new System.Drawing.Size(70, 28);
             this.UxButtonConverterIn.Text = "Open";
-            this.UxButtonConverterIn.Click += new System.EventHandler(this.UxButtonConverterIn_Click_1);
+            this.UxButtonConverterIn.Click += new System.EventHandler(this.UxButtonConverterIn_Click);
             //
             // labelNeeviaInDir
             //
@@ -272,7 +272,7 @@ namespace Zalrivex.Skyline.Converter.App
             this.UxButtonNeeviaIn.Name = "UxButtonNeeviaIn";
             this.UxButtonNeeviaIn.Size = new System.Drawing.Size(70, 28);
             this.UxButtonNeeviaIn.Text = "Open";
-            this.UxButtonNeeviaIn.Click += new System.EventHandler(this.UxButtonNeeviaIn_Click_1);
+            this.UxButtonNeeviaIn.Click += new System.EventHandler(this.UxButtonNeeviaIn_Click);
             //
             // labelNeeviaErrorDir
             //
@@ -295,7 +295,7 @@ namespace Zalrivex.Skyline.Converter.App
             this.UxButtonNeeviaErr.Name = "UxButtonNeeviaErr";
             this.UxButtonNeeviaErr.Size = new System.Drawing.Size(70, 28);
             this.UxButtonNeeviaErr.Text = "Open";
-            this.UxButtonNeeviaErr.Click += new System.EventHandler(this.UxButtonNeeviaErr_Click_1);
+            this.UxButtonNeeviaErr.Click += new System.EventHandler(this.UxButtonNeeviaErr_Click);
             //
             // labelConversions
             //
@@ -469,13 +469,13 @@ namespace Zalrivex.Skyline.Converter.App
             this.UxTextBoxInstanceUpload.KeyUp += new System.Windows.Forms.KeyEventHandler(this.UxTextBoxInstanceUpload_KeyUp);
             this.UxTextBoxInstanceUpload.Leave += new System.EventHandler(this.UxTextBoxInstanceUpload_Leave);
             //
-            // radButton4
+            // UxButtonInstanceUpload
             //
-            this.radButton4.Location = new System.Drawing.Point(610, 76);
-            this.radButton4.Name = "radButton4";
-            this.radButton4.Size = new System.Drawing.Size(90, 28);
-            this.radButton4.Text = "Open";
-            this.radButton4.Click += new System.EventHandler(this.radButton4_Click);
+            this.UxButtonInstanceUpload.Location = new System.Drawing.Point(610, 76);
+            this.UxButtonInstanceUpload.Name = "UxButtonInstanceUpload";
+            this.UxButtonInstanceUpload.Size = new System.Drawing.Size(90, 28);
+            this.UxButtonInstanceUpload.Text = "Open";
+            this.UxButtonInstanceUpload.Click += new System.EventHandler(this.UxButtonInstanceUpload_Click);
             //
             // labelInstanceDocuments
             //
@@ -493,13 +493,13 @@ namespace Zalrivex.Skyline.Converter.App
             this.UxTextBoxInstanceDocuments.KeyUp += new System.Windows.Forms.KeyEventHandler(this.UxTextBoxInstanceDocuments_KeyUp);
             this.UxTextBoxInstanceDocuments.Leave += new System.EventHandler(this.UxTextBoxInstanceDocuments_Leave);
             //
-            // radButton5
+            // UxButtonInstanceDocuments
             //
-            this.radButton5.Location = new System.Drawing.Point(610, 110);
-            this.radButton5.Name = "radButton5";
-            this.radButton5.Size = new System.Drawing.Size(90, 28);
-            this.radButton5.Text = "Open";
-            this.radButton5.Click += new System.EventHandler(this.radButton5_Click);
+            this.UxButtonInstanceDocuments.Location = new System.Drawing.Point(610, 110);
+            this.UxButtonInstanceDocuments.Name = "UxButtonInstanceDocuments";
+            this.UxButtonInstanceDocuments.Size = new System.Drawing.Size(90, 28);
+            this.UxButtonInstanceDocuments.Text = "Open";
+            this.UxButtonInstanceDocuments.Click += new System.EventHandler(this.UxButtonInstanceDocuments_Click);
             //
             // labelInstanceErrors
             //
@@ -517,13 +517,13 @@ namespace Zalrivex.Skyline.Converter.App
             this.UxTextBoxInstanceErrors.KeyUp += new System.Windows.Forms.KeyEventHandler(this.UxTextBoxInstanceErrors_KeyUp);
             this.UxTextBoxInstanceErrors.Leave += new System.EventHandler(this.UxTextBoxInstanceErrors_Leave);
             //
-            // radButton6
+            // UxButtonInstanceErrors
             //
-            this.radButton6.Location = new System.Drawing.Point(610, 144);
-            this.radButton6.Name = "radButton6";
-            this.radButton6.Size = new System.Drawing.Size(90, 28);
-            this.radButton6.Text = "Open";
-            this.radButton6.Click += new System.EventHandler(this.radButton6_Click);
+            this.UxButtonInstanceErrors.Location = new System.Drawing.Point(610, 144);
+            this.UxButtonInstanceErrors.Name = "UxButtonInstanceErrors";
+            this.UxButtonInstanceErrors.Size = new System.Drawing.Size(90, 28);
+            this.UxButtonInstanceErrors.Text = "Open";
+            this.UxButtonInstanceErrors.Click += new System.EventHandler(this.UxButtonInstanceErrors_Click);
             //
             // labelInstanceDriver
             //
@@ -541,13 +541,13 @@ namespace Zalrivex.Skyline.Converter.App
             this.UxTextBoxInstanceDriver.KeyUp += new System.Windows.Forms.KeyEventHandler(this.UxTextBoxInstanceDriver_KeyUp);
             this.UxTextBoxInstanceDriver.Leave += new System.EventHandler(this.UxTextBoxInstanceDriver_Leave);
             //
-            // radButton7
+            // UxButtonInstanceDriver
             //
-            this.radButton7.Location = new System.Drawing.Point(610, 178);
-            this.radButton7.Name = "radButton7";
-            this.radButton7.Size = new System.Drawing.Size(90, 28);
-            this.radButton7.Text = "Open";
-            this.radButton7.Click += new System.EventHandler(this.radButton7_Click);
+            this.UxButtonInstanceDriver.Location = new System.Drawing.Point(610, 178);
+            this.UxButtonInstanceDriver.Name = "UxButtonInstanceDriver";
+            this.UxButtonInstanceDriver.Size = new System.Drawing.Size(90, 28);
+            this.UxButtonInstanceDriver.Text = "Open";
+            this.UxButtonInstanceDriver.Click += new System.EventHandler(this.UxButtonInstanceDriver_Click);
             //
             // UxCheckBoxWebsiteOnline
             //
@@ -594,16 +594,16 @@ namespace Zalrivex.Skyline.Converter.App
             this.tabPageWebsites.Controls.Add(this.UxButtonTestURL);
             this.tabPageWebsites.Controls.Add(this.labelInstanceUpload);
             this.tabPageWebsites.Controls.Add(this.UxTextBoxInstanceUpload);
-            this.tabPageWebsites.Controls.Add(this.radButton4);
+            this.tabPageWebsites.Controls.Add(this.UxButtonInstanceUpload);
             this.tabPageWebsites.Controls.Add(this.labelInstanceDocuments);
             this.tabPageWebsites.Controls.Add(this.UxTextBoxInstanceDocuments);
-            this.tabPageWebsites.Controls.Add(this.radButton5);
+            this.tabPageWebsites.Controls.Add(this.UxButtonInstanceDocuments);
             this.tabPageWebsites.Controls.Add(this.labelInstanceErrors);
             this.tabPageWebsites.Controls.Add(this.UxTextBoxInstanceErrors);
-            this.tabPageWebsites.Controls.Add(this.radButton6);
+            this.tabPageWebsites.Controls.Add(this.UxButtonInstanceErrors);
             this.tabPageWebsites.Controls.Add(this.labelInstanceDriver);
             this.tabPageWebsites.Controls.Add(this.UxTextBoxInstanceDriver);
-            this.tabPageWebsites.Controls.Add(this.radButton7);
+            this.tabPageWebsites.Controls.Add(this.UxButtonInstanceDriver);
             this.tabPageWebsites.Controls.Add(this.UxCheckBoxWebsiteOnline);
             this.tabPageWebsites.Controls.Add(this.UxButtonAddWebsite);
             this.tabPageWebsites.Controls.Add(this.UxButtonUpdateWebsite);
@@ -746,7 +746,7 @@ namespace Zalrivex.Skyline.Converter.App
             // _timerRefresh
             //
             this._timerRefresh.Interval = 5000;
-            this._timerRefresh.Tick += new System.EventHandler(this._timerRefresh_Tick_1);
+            this._timerRefresh.Tick += new System.EventHandler(this._timerRefresh_Tick);
             //
             // FormConverter
             //
@@ -805,16 +805,16 @@ namespace Zalrivex.Skyline.Converter.App
         private System.Windows.Forms.Button UxButtonTestURL;
         private System.Windows.Forms.Label labelInstanceUpload;
         private System.Windows.Forms.TextBox UxTextBoxInstanceUpload;
-        private System.Windows.Forms.Button radButton4;
+        private System.Windows.Forms.Button UxButtonInstanceUpload;
         private System.Windows.Forms.Label labelInstanceDocuments;
         private System.Windows.Forms.TextBox UxTextBoxInstanceDocuments;
-        private System.Windows.Forms.Button radButton5;
+        private System.Windows.Forms.Button UxButtonInstanceDocuments;
         private System.Windows.Forms.Label labelInstanceErrors;
         private System.Windows.Forms.TextBox UxTextBoxInstanceErrors;
-        private System.Windows.Forms.Button radButton6;
+        private System.Windows.Forms.Button UxButtonInstanceErrors;
         private System.Windows.Forms.Label labelInstanceDriver;
         private System.Windows.Forms.TextBox UxTextBoxInstanceDriver;
-        private System.Windows.Forms.Button radButton7;
+        private System.Windows.Forms.Button UxButtonInstanceDriver;
         private System.Windows.Forms.CheckBox UxCheckBoxWebsiteOnline;
         private System.Windows.Forms.Button UxButtonAddWebsite;
         private System.Windows.Forms.Button UxButtonUpdateWebsite;

@@ -152,7 +152,7 @@ namespace Zalrivex.Skyline.Converter.App
           
         }
 
-        private void _timerRefresh_Tick_1(object sender, EventArgs e)
+        private void _timerRefresh_Tick(object sender, EventArgs e)
         {
             RefreshData();
        

@@ -149,7 +149,7 @@ namespace Zalrivex.Skyline.Converter.App
             _timerRefresh.Start();
         }
 
-        private void UxButtonConverterIn_Click_1( object sender, EventArgs e )
+        private void UxButtonConverterIn_Click( object sender, EventArgs e )
         {
             string directory;
 
@@ -169,7 +169,7 @@ namespace Zalrivex.Skyline.Converter.App
                 Process.Start( directory );
         }
 
-        private void UxButtonNeeviaIn_Click_1( object sender, EventArgs e )
+        private void UxButtonNeeviaIn_Click( object sender, EventArgs e )
         {
             string directory;
 
@@ -182,7 +182,7 @@ namespace Zalrivex.Skyline.Converter.App
                 Process.Start( directory );
         }
 
-        private void UxButtonNeeviaErr_Click_1( object sender, EventArgs e )
+        private void UxButtonNeeviaErr_Click( object sender, EventArgs e )
         {
             string directory;
 
@@ -458,7 +458,7 @@ namespace Zalrivex.Skyline.Converter.App
 
         #endregion
 
-        private void radButton4_Click( object sender, EventArgs e )
+        private void UxButtonInstanceUpload_Click( object sender, EventArgs e )
         {
             string directory;
 
@@ -487,7 +487,7 @@ namespace Zalrivex.Skyline.Converter.App
             UxTextBoxInstanceUpload.Text = directory;
         }
 
-        private void radButton5_Click( object sender, EventArgs e )
+        private void UxButtonInstanceDocuments_Click( object sender, EventArgs e )
         {
             string directory;
 
@@ -513,7 +513,7 @@ namespace Zalrivex.Skyline.Converter.App
             UxTextBoxInstanceDocuments.Text = directory;
         }
 
-        private void radButton6_Click( object sender, EventArgs e )
+        private void UxButtonInstanceErrors_Click( object sender, EventArgs e )
         {
             string directory;
 
@@ -539,7 +539,7 @@ namespace Zalrivex.Skyline.Converter.App
             UxTextBoxInstanceErrors.Text = directory;
         }
 
-        private void radButton7_Click( object sender, EventArgs e )
+        private void UxButtonInstanceDriver_Click( object sender, EventArgs e )
         {
             string directory;
 

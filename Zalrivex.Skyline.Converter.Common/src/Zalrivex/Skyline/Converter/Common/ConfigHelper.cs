@@ -72,8 +72,8 @@ namespace Zalrivex.Skyline.Converter.Common
             if (xdocument.Root != null)
             {
                 // Matches the first element with this name at any depth, not only under the root.
-                var varName = xdocument.Descendants(key).Select(t => t).FirstOrDefault();
-                if (varName != null) return varName.Value;
+                var element = xdocument.Descendants(key).FirstOrDefault();
+                if (element != null) return element.Value;
             }
             return null;
         }
@@ -88,10 +88,10 @@ namespace Zalrivex.Skyline.Converter.Common
             XDocument xdocument = XDocument.Parse(File.ReadAllText(settingsFile));
             if (xdocument.Root != null)
             {
-                var varName = xdocument.Descendants(key).Select(t => t).FirstOrDefault();
+                var element = xdocument.Descendants(key).FirstOrDefault();
                 // The explicit conversion accepts "true"/"false" (any case) and "1"/"0"; other
                 // text throws FormatException.
-                if (varName != null) return (Boolean?)varName;
+                if (element != null) return (Boolean?)element;
             }
             return null;
         }
@@ -106,10 +106,10 @@ namespace Zalrivex.Skyline.Converter.Common
             XDocument xdocument = XDocument.Parse(File.ReadAllText(settingsFile));
             if (xdocument.Root != null)
             {
-                var varName = xdocument.Descendants(key).Select(t => t.Value).FirstOrDefault();
+                var value = xdocument.Descendants(key).Select(t => t.Value).FirstOrDefault();
                 // Non-numeric text or values outside Int32 range throw; an empty element also
                 // throws.
-                if (varName != null) return Convert.ToInt32(varName);
+                if (value != null) return Convert.ToInt32(value);
             }
 
             return null;

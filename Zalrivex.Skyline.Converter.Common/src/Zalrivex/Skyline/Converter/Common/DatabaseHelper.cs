@@ -37,12 +37,9 @@ namespace Zalrivex.Skyline.Converter.Common
         /// </summary>
         public static bool StatusTableExist(EntitiesModel dbContext)
         {
-            int count;
             try
             {
-                count = dbContext.Status.Select(s => s).Count();
-
-                return count != 0;
+                return dbContext.Status.Count() != 0;
             }
             catch (Exception)
             {
@@ -84,11 +81,8 @@ namespace Zalrivex.Skyline.Converter.Common
         /// </summary>
         public static DateTime? GetConverterStartTime(EntitiesModel dbContext, Guid pdfConverterId)
         {
-            DateTime? startTime =
-                dbContext.PdfConverters.Where(p => p.PdfConverterId == pdfConverterId).Select(p => p.StartTime).
-                    FirstOrDefault();
-
-            return startTime;
+            return dbContext.PdfConverters.Where(p => p.PdfConverterId == pdfConverterId).Select(p => p.StartTime).
+                FirstOrDefault();
         }
 
         /// <summary>
@@ -97,11 +91,8 @@ namespace Zalrivex.Skyline.Converter.Common
         /// </summary>
         public static bool IsConverterOnline(EntitiesModel dbContext, Guid pdfConverterId)
         {
-            bool online =
-                dbContext.PdfConverters.Where(p => p.PdfConverterId == pdfConverterId).Select(p => p.Online).
-                    FirstOrDefault();
-
-            return online;
+            return dbContext.PdfConverters.Where(p => p.PdfConverterId == pdfConverterId).Select(p => p.Online).
+                FirstOrDefault();
         }
 
         /// <summary>
@@ -139,9 +130,7 @@ namespace Zalrivex.Skyline.Converter.Common
         {
             try
             {
-                Guid pdfConveterId =
-                    dbContext.Jobs.Where(j => j.Guid == jobId).Select(j => j.PdfConverterId).FirstOrDefault();
-                return pdfConveterId;
+                return dbContext.Jobs.Where(j => j.Guid == jobId).Select(j => j.PdfConverterId).FirstOrDefault();
             }
             catch (Exception ex)
             {
@@ -167,12 +156,9 @@ namespace Zalrivex.Skyline.Converter.Common
 
         public static bool IsJobFilenameAssigned(EntitiesModel context, string filename)
         {
-            IQueryable<Job> job;
-
             try
             {
-                job = context.Jobs.Where(j => j.Filename == filename);
-                if (job.Any())
+                if (context.Jobs.Where(j => j.Filename == filename).Any())
                 {
                     return true;
                 }
@@ -218,8 +204,7 @@ namespace Zalrivex.Skyline.Converter.Common
         {
             try
             {
-                IQueryable<Job> job = context.Jobs.Where(j => j.PdfConverterId == pdfConverterId);
-                return job;
+                return context.Jobs.Where(j => j.PdfConverterId == pdfConverterId);
             }
             catch (Exception ex)
             {
@@ -236,16 +221,13 @@ namespace Zalrivex.Skyline.Converter.Common
         /// </summary>
         public static IQueryable<PdfConverter> GetCompletedConverters(EntitiesModel dbContext)
         {
-            IQueryable<PdfConverter> job;
             try
             {
                 var status =
                     dbContext.Status.Where(s => s.Name == "Complete" || s.Name == "Error").Select(s => s.StatusId);
-                job =
-                    dbContext.PdfConverters.Where(
-                        p => status.Contains(p.StatusId) && p.Busy == false && p.Online == true &&
-                             p.StartTime == null);
-                return job;
+                return dbContext.PdfConverters.Where(
+                    p => status.Contains(p.StatusId) && p.Busy == false && p.Online == true &&
+                         p.StartTime == null);
             }
             catch (Exception)
             {
@@ -329,7 +311,7 @@ namespace Zalrivex.Skyline.Converter.Common
         public static AvailablePdfConverters IsAnyPdfConverterAvailable(EntitiesModel dbContext)
         {
             var avail = new AvailablePdfConverters();
-            IQueryable<PdfConverter> converters = dbContext.PdfConverters.Select(p => p);
+            IQueryable<PdfConverter> converters = dbContext.PdfConverters;
 
             if (!converters.Any())
             {
@@ -378,7 +360,7 @@ namespace Zalrivex.Skyline.Converter.Common
             IQueryable<Job> jobs;
             try
             {
-                jobs = context.Jobs.Select(job => job);
+                jobs = context.Jobs;
 
                 if (jobs.Any())
                 {
@@ -401,17 +383,13 @@ namespace Zalrivex.Skyline.Converter.Common
         public static IQueryable<ConversionHistory> GetHistory(EntitiesModel dbContext, DateTime fromDate,
             string converterName)
         {
-            IQueryable<ConversionHistory> conversionHistories;
-
             try
             {
-                conversionHistories =
-                    from ch in dbContext.ConversionHistories
+                return from ch in dbContext.ConversionHistories
                     join p in dbContext.PdfConverters on ch.PdfConverterId equals p.PdfConverterId
                     where (ch.StartTime >= fromDate && p.Name == converterName)
                     orderby ch.StartTime descending
                     select ch;
-                return conversionHistories;
             }
             catch (Exception ex)
             {
@@ -482,7 +460,7 @@ namespace Zalrivex.Skyline.Converter.Common
 
             try
             {
-                jobTable = dbContext.Jobs.Select(j => j);
+                jobTable = dbContext.Jobs;
 
                 if (jobTable.Any())
                 {
@@ -506,7 +484,7 @@ namespace Zalrivex.Skyline.Converter.Common
 
             try
             {
-                pdfConverters = dbContext.PdfConverters.Select(p => p);
+                pdfConverters = dbContext.PdfConverters;
 
                 if (pdfConverters.Any())
                 {
@@ -530,10 +508,9 @@ namespace Zalrivex.Skyline.Converter.Common
 
         public static IQueryable<object> GetPdfConverters(EntitiesModel dbContext)
         {
-            IQueryable<object> status;
             try
             {
-                status = dbContext.PdfConverters
+                return dbContext.PdfConverters
                     .Join(dbContext.Status, p => p.StatusId, s => s.StatusId, (p, s) => new
                     {
                         p.Name,
@@ -542,7 +519,6 @@ namespace Zalrivex.Skyline.Converter.Common
                         p.Online,
                         Status = s.Name
                     });
-                return status;
             }
             catch (Exception ex)
             {
@@ -555,12 +531,9 @@ namespace Zalrivex.Skyline.Converter.Common
         {
             try
             {
-                List<string> pdfConverterNames =
-                    dbContext.PdfConverters.OrderBy(n => n.Name)
-                        .Select(n => n.Name)
-                        .ToList();
-
-                return pdfConverterNames;
+                return dbContext.PdfConverters.OrderBy(n => n.Name)
+                    .Select(n => n.Name)
+                    .ToList();
             }
             catch (Exception ex)
             {
@@ -756,9 +729,7 @@ namespace Zalrivex.Skyline.Converter.Common
 
         public static bool ConverterHasJob(Guid pdfConverterId, EntitiesModel dbContext)
         {
-            bool job = dbContext.Jobs.Where(j => j.PdfConverterId == pdfConverterId).Any();
-
-            return job;
+            return dbContext.Jobs.Where(j => j.PdfConverterId == pdfConverterId).Any();
         }
 
         /// <summary>
@@ -955,10 +926,7 @@ namespace Zalrivex.Skyline.Converter.Common
             var skylineInstanceResult = new SkylineInstance();
             try
             {
-                IQueryable<SkylineInstance> skylineInstances =
-                    context.SkylineInstances.Select(skylineIntance => skylineIntance);
-
-                skylineInstanceResult = skylineInstances.FirstOrDefault();
+                skylineInstanceResult = context.SkylineInstances.FirstOrDefault();
             }
             catch (Exception ex)
             {
@@ -969,13 +937,9 @@ namespace Zalrivex.Skyline.Converter.Common
 
         public static SkylineInstance GetSkylineDetailFromNodeName(EntitiesModel context, string name)
         {
-            IQueryable<SkylineInstance> skylineInstances;
-
             try
             {
-                skylineInstances = context.SkylineInstances.Where(s => s.SkylineName == name);
-                var skylineInstance = skylineInstances.First();
-                return skylineInstance;
+                return context.SkylineInstances.Where(s => s.SkylineName == name).First();
             }
             catch (Exception ex)
             {
@@ -991,14 +955,11 @@ namespace Zalrivex.Skyline.Converter.Common
         /// </summary>
         public static PdfConverter GetNodeDetails(EntitiesModel context, string name)
         {
-            PdfConverter pdfConverterResult;
-
-            pdfConverterResult = new PdfConverter();
+            PdfConverter pdfConverterResult = new PdfConverter();
             try
             {
-                IQueryable<PdfConverter> datagramSource = context.PdfConverters.Select(pdfConverter => pdfConverter);
                 pdfConverterResult =
-                    datagramSource.Where(pdfConverter => pdfConverter.Name.ToLower()==name.ToLower()).
+                    context.PdfConverters.Where(pdfConverter => pdfConverter.Name.ToLower()==name.ToLower()).
                         FirstOrDefault();
             }
             catch (Exception ex)
@@ -1045,13 +1006,9 @@ namespace Zalrivex.Skyline.Converter.Common
 
         public static List<SkylineInstance> GetSkylineInstanceDetails(EntitiesModel context)
         {
-            IQueryable<SkylineInstance> skylineInstances;
             try
             {
-                var result = from s in context.SkylineInstances
-                    select s;
-                skylineInstances = result.Select(s => s);
-                return skylineInstances.ToList();
+                return context.SkylineInstances.ToList();
             }
             catch (Exception ex)
             {
@@ -1067,8 +1024,6 @@ namespace Zalrivex.Skyline.Converter.Common
         /// </summary>
         public static PdfConverter GetFreeConverter(EntitiesModel dbContext)
         {
-            PdfConverter pdfConverter;
-
             try
             {
                 // If no "Ready" row exists, this is Guid.Empty, and the filter then matches only
@@ -1078,9 +1033,7 @@ namespace Zalrivex.Skyline.Converter.Common
                 var response = dbContext.PdfConverters.Where(p => p.Busy == false && p.Online && p.StatusId == readyStatusId && p.StartTime == null);
                 // The highest Priority value wins. Among equal priorities, the chosen converter is
                 // whichever the database returns first.
-                pdfConverter = response.OrderByDescending(p => p.Priority).FirstOrDefault();
-
-                return pdfConverter;
+                return response.OrderByDescending(p => p.Priority).FirstOrDefault();
             }
             catch (Exception ex)
             {
@@ -1158,13 +1111,9 @@ namespace Zalrivex.Skyline.Converter.Common
 
         public static Guid GetStatusId(string statusName, EntitiesModel dbContext)
         {
-            Guid id;
-
             try
             {
-                var rep = dbContext.Status.Where(s => s.Name == statusName);
-                id = rep.Select(s => s.StatusId).FirstOrDefault();
-                return id;
+                return dbContext.Status.Where(s => s.Name == statusName).Select(s => s.StatusId).FirstOrDefault();
             }
             catch (Exception ex)
             {

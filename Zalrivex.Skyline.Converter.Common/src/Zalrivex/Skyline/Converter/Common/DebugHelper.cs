@@ -78,13 +78,13 @@ namespace Zalrivex.Skyline.Converter.Common
         {
 
             // Figure out the filename and path
-            var path1 = Path.Combine(@"C:\Skyline\Logfiles", filename);
+            var filePath = Path.Combine(@"C:\Skyline\Logfiles", filename);
             // The rolled file keeps the base name with .old. Example: NeeviaHelper.txt rolls to
             // NeeviaHelper.old.
-            var fileName = Path.GetFileNameWithoutExtension(path1) + ".old";
-            var path2 = Path.Combine(@"C:\Skyline\Logfiles", fileName);
+            var oldFileName = Path.GetFileNameWithoutExtension(filePath) + ".old";
+            var oldFilePath = Path.Combine(@"C:\Skyline\Logfiles", oldFileName);
 
-            if (!File.Exists(path1))
+            if (!File.Exists(filePath))
             {
                 // Re-enters CreateLogFile, which only calls back here when the file exists, so
                 // this recursion ends after one step. A file that cannot be created has no size
@@ -92,8 +92,8 @@ namespace Zalrivex.Skyline.Converter.Common
                 if (CreateLogFile(filename) == false)
                     return;
             }
-            var file = new FileInfo(path1);
-            var fileOld = new FileInfo(path2);
+            var file = new FileInfo(filePath);
+            var fileOld = new FileInfo(oldFilePath);
                 
             // Check the size of the file currently in use to determine if it must be rolled over to an ".old" filename.
             if (file.Length > 2097152) // 2 MB
@@ -105,7 +105,7 @@ namespace Zalrivex.Skyline.Converter.Common
                         fileOld.Delete();
                     }
                     // move
-                    File.Copy(path1, path2);
+                    File.Copy(filePath, oldFilePath);
                     file.Delete();
                 }
                 catch (Exception)
@@ -123,14 +123,14 @@ namespace Zalrivex.Skyline.Converter.Common
         {
             lock (syncObject)
             {
-                var path1 = Path.Combine(@"C:\Skyline\Logfiles", filename);
+                var filePath = Path.Combine(@"C:\Skyline\Logfiles", filename);
                 // Checked before each write, so a rolled-over file is recreated by the Append open
                 // below without a banner.
                 CheckLogfileSize(filename);
                
                 try
                 {
-                    using (var fs = new FileStream(path1, FileMode.Append, FileAccess.Write))
+                    using (var fs = new FileStream(filePath, FileMode.Append, FileAccess.Write))
                     {
                         using (var sw = new StreamWriter(fs, Encoding.UTF8))
                         {
@@ -170,13 +170,13 @@ namespace Zalrivex.Skyline.Converter.Common
         {
             lock (syncObject)
             {
-                var path1 = Path.Combine(@"C:\Skyline\Logfiles", filename);
+                var filePath = Path.Combine(@"C:\Skyline\Logfiles", filename);
                 // Same rollover as the two-argument overload; source only changes the event log
                 // entry name for the error.
                 CheckLogfileSize(filename);
                 try
                 {
-                    using (var fs = new FileStream(path1, FileMode.Append, FileAccess.Write))
+                    using (var fs = new FileStream(filePath, FileMode.Append, FileAccess.Write))
                     {
                         using (var sw = new StreamWriter(fs, Encoding.UTF8))
                         {

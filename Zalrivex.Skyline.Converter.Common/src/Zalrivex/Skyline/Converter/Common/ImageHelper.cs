@@ -60,17 +60,17 @@ namespace Zalrivex.Skyline.Converter.Common
                         int targetWidth = width;
 
                         //Height * width/Width
-                        int tempheight = img.Height * targetWidth / img.Width;
+                        int targetHeight = img.Height * targetWidth / img.Width;
 
                         // Over the height limit, the width is recomputed instead. With a limit of
                         // 1000, the 1000x1400 page becomes 714x1000, which keeps the aspect ratio.
-                        if (tempheight > height)
+                        if (targetHeight > height)
                         {
                             targetWidth = img.Width * height / img.Height;
-                            tempheight = height;
+                            targetHeight = height;
                         }
 
-                        using (Image t = img.GetThumbnailImage(targetWidth, tempheight, null, new IntPtr()))
+                        using (Image t = img.GetThumbnailImage(targetWidth, targetHeight, null, new IntPtr()))
                         {
                             img.Dispose();
 
@@ -110,7 +110,7 @@ namespace Zalrivex.Skyline.Converter.Common
                     int width = 80, height =100;
                     using (var img = Image.FromFile(fi))
                     {
-                        var aspectRatio = (float) img.Height/(float) img.Width;
+                        var aspectRatio = (float) img.Height/img.Width;
 
                         img.RotateFlip(RotateFlipType.Rotate180FlipNone);
                         img.RotateFlip(RotateFlipType.Rotate180FlipNone);

@@ -481,7 +481,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
 
                 // The watchdog runs every 2000 ms, so 900 ticks is about 30 minutes between scans for
                 // stuck Office programs.
-                if (_officeRestartCounter > 900)   // 900 = 15 minutes
+                if (_officeRestartCounter > 900)
                 {
                     _officeRestartCounter = 0;
                     DebugLog("*** Watchdog timer looking for stuck Office programs at " + DateTime.Now);
@@ -500,7 +500,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                         // The watchdog allows the Neevia timeout plus 3 minutes. With the minimum of 7
                         // minutes, a job that started at 10:00 is treated as stuck after 10:10, which
                         // leaves CreatePdf time to hit its own timeout first.
-                        DateTime jobStartTimeTimeout = Convert.ToDateTime(jobStartTime).AddMinutes((_neeviaTimeout) + 3); // add an extra 3 minutes
+                        DateTime jobStartTimeTimeout = jobStartTime.Value.AddMinutes((_neeviaTimeout) + 3); // add an extra 3 minutes
                         if (_StartTimeLogged == false)
                         {
                             DebugLog("*** Watchdog timer - Job start time: " + jobStartTime + ". Timeout time: " + jobStartTimeTimeout);
@@ -1178,10 +1178,10 @@ namespace Zalrivex.Skyline.Converter.NodeService
                     // The start time saved here is what the watchdog compares against its timeout.
                     if (DatabaseHelper.SetConverterStartTime(dbContext, _PdfConverterId))
                     {
-                        DateTime? startTimeUtc = DatabaseHelper.GetConverterStartTime(dbContext, _PdfConverterId);
-                        if (startTimeUtc != null)
+                        DateTime? startTime = DatabaseHelper.GetConverterStartTime(dbContext, _PdfConverterId);
+                        if (startTime != null)
                         {
-                            DebugLog("PDF Converter Start Time set to " + startTimeUtc);
+                            DebugLog("PDF Converter Start Time set to " + startTime);
                         }
                         else
                         {
@@ -1434,16 +1434,16 @@ namespace Zalrivex.Skyline.Converter.NodeService
         {
             try
             {
-                FileInfo thumbnailInfo = null;
+                FileInfo fileInfo = null;
                 // A zip is checked after the pdf, so when both exist the zip size is reported.
                 // Convert.ToInt32 throws for files of 2 GB or more, which the catch turns into 0.
                 if (File.Exists(Path.Combine(_node.Path, _job.Guid + ".pdf")))
-                    thumbnailInfo = new FileInfo(Path.Combine(_node.Path, _job.Guid + ".pdf"));
+                    fileInfo = new FileInfo(Path.Combine(_node.Path, _job.Guid + ".pdf"));
                 if (File.Exists(Path.Combine(_node.Path, _job.Guid + ".zip")))
-                    thumbnailInfo = new FileInfo(Path.Combine(_node.Path, _job.Guid + ".zip"));
+                    fileInfo = new FileInfo(Path.Combine(_node.Path, _job.Guid + ".zip"));
 
-                if (thumbnailInfo != null)
-                    return Convert.ToInt32(thumbnailInfo.Length);
+                if (fileInfo != null)
+                    return Convert.ToInt32(fileInfo.Length);
 
                 DebugLog("! GetFileSize: Unable to get the file size of " + _node.Path + "\\" + _job.Guid);
                 return 0;
@@ -1634,7 +1634,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                 section = 7;
                 // initialise the status to InProgress
                 docConverterStatus = DocConverterReturnStatus.DocConverter_InProgress;
-                int tenthsOfSeconds = 0;
+                int secondsWaited = 0;
                 DebugLog("Waiting for the PDF Conversion to complete: " + localFileName);
                 while (docConverterStatus == DocConverterReturnStatus.DocConverter_InProgress)
                 {
@@ -1645,19 +1645,18 @@ namespace Zalrivex.Skyline.Converter.NodeService
                     if (docConverterStatus == DocConverterReturnStatus.DocConverter_InProgress)
                     {
                         docConverter.doSleep(1000);
-                        tenthsOfSeconds = tenthsOfSeconds + 1;
-                        // The counter is bumped once per doSleep(1000), so despite its name it
-                        // counts seconds. With a 7 minute Neevia timeout the loop gives up after
-                        // 420 seconds and reports "waiting:60", "waiting:120" and so on to the
-                        // site.
-                        if (tenthsOfSeconds % 60 == 0) // every 60 seconds
+                        secondsWaited = secondsWaited + 1;
+                        // The counter is bumped once per doSleep(1000). With a 7 minute Neevia
+                        // timeout the loop gives up after 420 seconds and reports "waiting:60",
+                        // "waiting:120" and so on to the site.
+                        if (secondsWaited % 60 == 0) // every 60 seconds
                         {
-                            DebugLog("Still waiting after " + tenthsOfSeconds + " seconds");
-                            _proxy.DocumentStatusChange(_job.Guid, 0, 0, _job.FileExtn, "waiting:" + tenthsOfSeconds);
+                            DebugLog("Still waiting after " + secondsWaited + " seconds");
+                            _proxy.DocumentStatusChange(_job.Guid, 0, 0, _job.FileExtn, "waiting:" + secondsWaited);
                         }
                     }
                     // see if it's timed out
-                    if (tenthsOfSeconds > converterTimeout)
+                    if (secondsWaited > converterTimeout)
                     {
                         ErrorLog("PDF Conversion timed out", "CreatePdf");
                         docConverterStatus = DocConverterReturnStatus.DocConverter_GeneralFailed;
@@ -1675,9 +1674,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                 {
                     stopWatch.Stop();
 
-                    long elapsedMS = stopWatch.ElapsedMilliseconds;
-                    TimeSpan ts = TimeSpan.FromMilliseconds(elapsedMS);
-                    DebugLog("Time taken for PDF conversion: " + ts.ToString(@"hh\:mm\:ss\:fff"));
+                    DebugLog("Time taken for PDF conversion: " + stopWatch.Elapsed.ToString(@"hh\:mm\:ss\:fff"));
                     try
                     {
                         // Only the source document is deleted. The PDF output in the same folder
@@ -1760,8 +1757,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
 
                 // Set the PDF Converter status
                 section = 3;
-                Guid statusId = DatabaseHelper.GetStatusId("Creating Thumbnails", dbContext);
-                _node.StatusId = statusId;
+                _node.StatusId = DatabaseHelper.GetStatusId("Creating Thumbnails", dbContext);
                 DatabaseHelper.UpdatePdfConverterStatus(dbContext, _node);
 
                 // Wait for the PDF to be saved on serevr
@@ -1993,8 +1989,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
         {
             try
             {
-                Guid statusId = DatabaseHelper.GetStatusId("Resizing Thumbnails", dbContext);
-                _node.StatusId = statusId;
+                _node.StatusId = DatabaseHelper.GetStatusId("Resizing Thumbnails", dbContext);
                 DatabaseHelper.UpdatePdfConverterStatus(dbContext, _node);
 
                 var localFile = new FileInfo(Path.Combine(_node.Path, _job.Guid + ".pdf"));
@@ -2100,8 +2095,7 @@ namespace Zalrivex.Skyline.Converter.NodeService
                 // Set the PDF Converter status
                 section = 2;
                 DebugLog("Changing PDF Converter status to 'Creating PDF'");
-                Guid statusId = DatabaseHelper.GetStatusId("Creating Pdf", dbContext);
-                _node.StatusId = statusId;
+                _node.StatusId = DatabaseHelper.GetStatusId("Creating Pdf", dbContext);
                 DatabaseHelper.UpdatePdfConverterStatus(dbContext, _node);
 
                 section = 3;

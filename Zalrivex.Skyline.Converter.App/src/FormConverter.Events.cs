@@ -139,7 +139,6 @@ namespace Zalrivex.Skyline.Converter.App
             export.HiddenColumnOption = Telerik.WinControls.UI.Export.HiddenOption.DoNotExport;
             export.HiddenRowOption = Telerik.WinControls.UI.Export.HiddenOption.DoNotExport;
             export.SummariesExportOption = Telerik.WinControls.UI.Export.SummariesOption.ExportAll;
-            SaveFileDialog dlg = new SaveFileDialog();
             export.FileExtension = "csv";
 
             // Fixed path with no extension; the exporter adds ".csv", which is why the message

@@ -248,15 +248,15 @@ namespace Zalrivex.Skyline.Converter.App
 
         private void UxButtonAddWebsite_Click( object sender, EventArgs e )
         {
-            string matchingUrl = string.Empty;
+            string matchingName = string.Empty;
             string currentWebsite = UxTextBoxInstanceName.Text.Trim();
 
             // Check that name does not already exist
             _skyineWebsites = DatabaseHelper.GetSkylineInstances( dbContext );
             // The name is checked trimmed, as it is stored.
-            matchingUrl = ( from s in _skyineWebsites where s.Name == currentWebsite select s.Name ).FirstOrDefault();
+            matchingName = ( from s in _skyineWebsites where s.Name == currentWebsite select s.Name ).FirstOrDefault();
 
-            if( string.IsNullOrEmpty( matchingUrl ) == false )
+            if( string.IsNullOrEmpty( matchingName ) == false )
             {
                 MessageBox.Show( "The website name already exists" );
                 return;
@@ -452,8 +452,8 @@ namespace Zalrivex.Skyline.Converter.App
             if( dialog != DialogResult.OK )
                 return;
 
-            bool errMessage = DatabaseHelper.ClearErrorTable( dbContext, selectedDateTime );
-            MessageBox.Show( (errMessage) ? "Error Table cleared" : "Unable to clear the Error Table" );
+            bool cleared = DatabaseHelper.ClearErrorTable( dbContext, selectedDateTime );
+            MessageBox.Show( cleared ? "Error Table cleared" : "Unable to clear the Error Table" );
         }
 
         #endregion

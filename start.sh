@@ -19,4 +19,4 @@ background scheduler mono "$root/stubs/PdfScheduler/bin/Debug/net48/PdfScheduler
 background smtp python3 -m smtpd -n -c DebuggingServer 127.0.0.1:25
 rm -f service.lock
 background service xvfb-run -a mono-service --debug -d:"$root/run" -l:"$root/run/service.lock" "$root/Zalrivex.Skyline.Converter.NodeService/bin/Debug/net48/Zalrivex.Skyline.Converter.NodeService.exe"
-echo "Started. Service log: run/C:\\Skyline/Logfiles/ConverterService.txt; site calls: run/site-calls.txt"
+echo "Started. Service log: run/C:\\Skyline\\Logfiles/ConverterService.txt; site calls: run/site-calls.txt"
